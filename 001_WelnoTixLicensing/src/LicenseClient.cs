@@ -324,7 +324,7 @@ public sealed class LicenseClient
             return new LicenseRequestResult(false, false, problem?.Error ?? "Die Angaben wurden abgelehnt.");
         }
         // Any other status throws and carries the status code.
-        throw new HttpRequestException($"Lizenz-API: {(int)response.StatusCode} {response.ReasonPhrase}", null, response.StatusCode);
+        throw new HttpRequestException($"Lizenz-API: {(int)response.StatusCode} {response.ReasonPhrase}");
     }
 
     /// <summary>Verlängert den Schlüssel. Liefert true, wenn ein neuer übernommen wurde.</summary>
