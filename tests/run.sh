@@ -4,4 +4,4 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build stubs/WelnoTixStubServer -v q -nologo
 dotnet build WelnoTix.slnx -v q -nologo
-xvfb-run -a dotnet test WelnoTix.slnx --no-build -nologo "$@"
+xvfb-run -a dotnet test WelnoTix.slnx --no-build -nologo --blame-hang-timeout 5m "$@"

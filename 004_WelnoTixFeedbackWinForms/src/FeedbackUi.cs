@@ -73,7 +73,7 @@ namespace WelnoTix.Feedback.WinForms
         /// <summary>Whether the user is allowed to vote: not read-only and identified by
         /// license or by a verified e-mail address.</summary>
         public bool CanVote => Options.UnavailableMessage == null &&
-        Client.Identity?.Kind is FeedbackIdentityKind.Licensed or FeedbackIdentityKind.Verified;
+        Client.Identity?.Kind is FeedbackIdentityKind.License or FeedbackIdentityKind.Email;
 
         /// <summary>
         /// Shows the votings, modal to <paramref name="owner"/>. Voting needs a license or
@@ -164,7 +164,7 @@ namespace WelnoTix.Feedback.WinForms
             }
             // A device-only or missing identity has no address to mail to, so update infos are
             // refused before any sign-in is asked for.
-            if (Client.Identity?.Kind is not (FeedbackIdentityKind.Licensed or FeedbackIdentityKind.Verified))
+            if (Client.Identity?.Kind is not (FeedbackIdentityKind.License or FeedbackIdentityKind.Email))
             {
                 MessageBox.Show(owner,
                     L.T("Update-Infos per E-Mail sind in dieser Installation nicht möglich."),
@@ -299,8 +299,8 @@ namespace WelnoTix.Feedback.WinForms
         // who the submissions on this device belong to
         internal string IdentityText => Client.Identity switch
         {
-            { Kind: FeedbackIdentityKind.Licensed } id => L.T("Ihre {0} zur Lizenz {1}", Texts.Many, id.Email),
-            { Kind: FeedbackIdentityKind.Verified } id => L.T("Ihre {0} zur Adresse {1}", Texts.Many, id.Email),
+            { Kind: FeedbackIdentityKind.License } id => L.T("Ihre {0} zur Lizenz {1}", Texts.Many, id.Email),
+            { Kind: FeedbackIdentityKind.Email } id => L.T("Ihre {0} zur Adresse {1}", Texts.Many, id.Email),
             { Kind: FeedbackIdentityKind.Device } => L.T("Die {0}, die von diesem Gerät aus eingereicht wurden", Texts.Many),
             _ => string.Empty
         };

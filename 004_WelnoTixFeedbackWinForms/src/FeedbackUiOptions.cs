@@ -19,6 +19,9 @@ public sealed class FeedbackUiOptions
 
     public bool OfferUpdates { get; set; }
 
+    /// <summary>Status, die der Filter der Liste nicht anbietet (nach Namen); ohne Angabe keiner.</summary>
+    public ICollection<string> HiddenStatuses { get; set; } = [];
+
     public string AppName { get; set; } = "";
     public string Vendor { get; set; } = "WelnoTix.at";
 }

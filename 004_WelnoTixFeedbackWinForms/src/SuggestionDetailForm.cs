@@ -321,7 +321,7 @@ public partial class SuggestionDetailForm : Form
         {
             // The stream is disposed when the try block ends, before the catch runs, so TryDelete
             // can remove the file. File.Create overwrites an existing file at that path.
-            await using FileStream target = File.Create(path);
+            using FileStream target = File.Create(path);
             await _ui.Client.DownloadAsync(loaded.SuggestionId, loaded.Info.Id, target);
         }
         catch (Exception error) when (error is FeedbackException or IOException or UnauthorizedAccessException)

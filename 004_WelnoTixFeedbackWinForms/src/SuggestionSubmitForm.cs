@@ -49,7 +49,7 @@ public class SuggestionSubmitForm : Form
             txtEmail.Text = identity.Email;
             txtEmail.ReadOnly = true;
             // The identity address is shown read-only and is used as the sender.
-            lblEmailHint.Text = identity.Kind == FeedbackIdentityKind.Licensee
+            lblEmailHint.Text = identity.Kind == FeedbackIdentityKind.License
                 ? L.T("Adresse Ihrer Lizenz – dort erhalten Sie auch Antworten.")
                 : L.T("Ihre bestätigte Adresse – dort erhalten Sie auch Antworten.");
         }
