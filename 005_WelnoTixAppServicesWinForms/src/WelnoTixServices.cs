@@ -109,7 +109,7 @@ public sealed class WelnoTixServices
 			var license = Options.License;
 			if (license.Product.Length == 0) license.Product = options.Product;
 			if (license.AppName.Length == 0) license.AppName = options.AppName;
-			if (license.ServerUrl == "https://lizenz.vendor.example") license.ServerUrl = options.ServerUrl;
+			if (license.ServerUrl == LicenseClientOptions.DefaultServerUrl) license.ServerUrl = options.ServerUrl;
 			if (license.DataFolder.Length == 0) license.DataFolder = options.DataFolder;
 			license.RequestAddress = options.VendorAddress;
 			license.Log ??= options.Log;
@@ -253,7 +253,7 @@ public sealed class WelnoTixServices
 	private async Task<bool> SendFeedbackByMailAsync(FeedbackFallback fallback, FeedbackTexts texts)
 	{
 		if (Options.IsDemo) return false;
-		var kind = ReferenceEquals(texts, FeedbackTexts.Support) ? L.T("Supportanfrage") : L.T("");
+		var kind = ReferenceEquals(texts, FeedbackTexts.Support) ? L.T("Supportanfrage") : L.T("Vorschlag");
 		var subject = $"{kind} {Options.AppName} – {(fallback.Name.Length > 0 ? fallback.Name : fallback.Email.Length > 0 ? fallback.Email : "anonym")}";
 		var nl = Environment.NewLine;
 		var text = string.Join(nl,

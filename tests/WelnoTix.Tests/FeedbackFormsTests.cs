@@ -20,7 +20,10 @@ public sealed class FeedbackFormsTests : IDisposable
 
     public void Dispose()
     {
-        if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
+        Ui.Run(() =>
+        {
+            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
+        });
     }
 
     private FeedbackUi NewUi(FeedbackIdentity? identity, FeedbackUiOptions? options = null, string? url = null)
@@ -32,44 +35,50 @@ public sealed class FeedbackFormsTests : IDisposable
     [Fact]
     public void SubmitSendsTextAndTwoAttachments()
     {
-        var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"));
-        using var form = ui.CreateSubmitForm();
-        form.Show();
-        var attachments = Ui.Get<ImageAttachmentsControl>(form, "attachments");
-        Ui.Pump(() => attachments.AcceptFiles);
-        var send = Ui.Get<Button>(form, "btnSend");
-        Assert.False(send.Enabled);
-        Ui.Get<TextBox>(form, "txtText").Text = "Mehr Farben, bitte";
-        Assert.True(send.Enabled);
-        var png = Path.Combine(_folder, "bild.png");
-        File.WriteAllBytes(png, FeedbackClientTests.Png);
-        File.WriteAllText(Path.Combine(_folder, "log.txt"), "Protokoll");
-        Ui.Call(attachments, "AddFiles", new object[] { new[] { png, Path.Combine(_folder, "log.txt") } });
-        Assert.Equal(2, attachments.Attachments.Count);
+        Ui.Run(() =>
+        {
+            var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"));
+            using var form = ui.CreateSubmitForm();
+            form.Show();
+            var attachments = Ui.Get<ImageAttachmentsControl>(form, "attachments");
+            Ui.Pump(() => attachments.AcceptFiles);
+            var send = Ui.Get<Button>(form, "btnSend");
+            Assert.False(send.Enabled);
+            Ui.Get<TextBox>(form, "txtText").Text = "Mehr Farben, bitte";
+            Assert.True(send.Enabled);
+            var png = Path.Combine(_folder, "bild.png");
+            File.WriteAllBytes(png, FeedbackClientTests.Png);
+            File.WriteAllText(Path.Combine(_folder, "log.txt"), "Protokoll");
+            Ui.Call(attachments, "AddFiles", new object[] { new[] { png, Path.Combine(_folder, "log.txt") } });
+            Assert.Equal(2, attachments.Attachments.Count);
 
-        send.PerformClick();
-        Ui.Pump(() => form.DialogResult == DialogResult.OK);
-        Assert.Contains(Ui.Messages, m => m.Contains("Vielen Dank für Ihren Vorschlag!"));
-        var entry = Assert.Single(Ui.Wait(() => ui.Client.ListAsync(false)));
-        Assert.Equal(2, Ui.Wait(() => ui.Client.GetAsync(entry.Id)).Attachments.Length);
+            send.PerformClick();
+            Ui.Pump(() => form.DialogResult == DialogResult.OK);
+            Assert.Contains(Ui.Messages, m => m.Contains("Vielen Dank für Ihren Vorschlag!"));
+            var entry = Assert.Single(Ui.Wait(() => ui.Client.ListAsync(false)));
+            Assert.Equal(2, Ui.Wait(() => ui.Client.GetAsync(entry.Id)).Attachments.Length);
+        });
     }
 
     [Fact]
     public void UnreachableServerHandsTheTextToTheFallback()
     {
-        FeedbackFallback? handed = null;
-        var ui = NewUi(FeedbackIdentity.Device(_folder), new FeedbackUiOptions
+        Ui.Run(() =>
         {
-            SubmitFallback = (_, fallback) => { handed = fallback; return Task.FromResult(true); }
-        }, url: "http://127.0.0.1:1");
-        using var form = ui.CreateSubmitForm();
-        form.Show();
-        Ui.Get<TextBox>(form, "txtText").Text = "Absturz";
-        Ui.Get<RadioButton>(form, "rbBug").Checked = true;
-        Ui.Get<Button>(form, "btnSend").PerformClick();
-        Ui.Pump(() => form.DialogResult == DialogResult.OK);
-        Assert.Equal("[Fehler] Absturz", handed!.Text);
-        Assert.Contains(Ui.Messages, m => m.Contains("per E-Mail gesendet"));
+            FeedbackFallback? handed = null;
+            var ui = NewUi(FeedbackIdentity.Device(_folder), new FeedbackUiOptions
+            {
+                SubmitFallback = (_, fallback) => { handed = fallback; return Task.FromResult(true); }
+            }, url: "http://127.0.0.1:1");
+            using var form = ui.CreateSubmitForm();
+            form.Show();
+            Ui.Get<TextBox>(form, "txtText").Text = "Absturz";
+            Ui.Get<RadioButton>(form, "rbBug").Checked = true;
+            Ui.Get<Button>(form, "btnSend").PerformClick();
+            Ui.Pump(() => form.DialogResult == DialogResult.OK);
+            Assert.Equal("[Fehler] Absturz", handed!.Text);
+            Assert.Contains(Ui.Messages, m => m.Contains("per E-Mail gesendet"));
+        });
     }
 
     private string Submit(FeedbackUi ui, string text)
@@ -82,127 +91,145 @@ public sealed class FeedbackFormsTests : IDisposable
     [Fact]
     public void ListFiltersByStatusAndShowsAllOnRequest()
     {
-        var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"), new FeedbackUiOptions { HiddenStatuses = ["Geplant"] });
-        var done = Submit(ui, "Erster\nmit Details");
-        Submit(ui, "Zweiter");
-        Submit(NewUi(FeedbackIdentity.Device(_folder)), "Fremder");
-        Ui.Wait(async () => { await ui.Client.MoveAsync(done, "erledigt"); return true; });
+        Ui.Run(() =>
+        {
+            var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"), new FeedbackUiOptions { HiddenStatuses = ["Geplant"] });
+            var done = Submit(ui, "Erster\nmit Details");
+            Submit(ui, "Zweiter");
+            Submit(NewUi(FeedbackIdentity.Device(_folder)), "Fremder");
+            Ui.Wait(async () => { await ui.Client.MoveAsync(done, "erledigt"); return true; });
 
-        using var form = new SuggestionListForm(ui);
-        form.Show();
-        var list = Ui.Get<ListView>(form, "lvSuggestions");
-        var filter = Ui.Get<ComboBox>(form, "cboStatus");
-        Ui.Pump(() => list.Items.Count > 0);
-        Assert.Equal(new[] { "(alle)", "Eingang", "Erledigt ✓" }, filter.Items.Cast<object>().Select(i => i.ToString()));
-        Assert.Equal("Zweiter", Assert.Single(list.Items.Cast<ListViewItem>()).Text);
-        Assert.Equal("1 Vorschlag (von 2) – Doppelklick öffnet Verlauf und Antworten.", Ui.Get<Label>(form, "lblStatus").Text);
+            using var form = new SuggestionListForm(ui);
+            form.Show();
+            var list = Ui.Get<ListView>(form, "lvSuggestions");
+            var filter = Ui.Get<ComboBox>(form, "cboStatus");
+            Ui.Pump(() => list.Items.Count > 0);
+            Assert.Equal(new[] { "(alle)", "Eingang", "Erledigt ✓" }, filter.Items.Cast<object>().Select(i => i.ToString()));
+            Assert.Equal("Zweiter", Assert.Single(list.Items.Cast<ListViewItem>()).Text);
+            Assert.Equal("1 Vorschlag (von 2) – Doppelklick öffnet Verlauf und Antworten.", Ui.Get<Label>(form, "lblStatus").Text);
 
-        filter.SelectedIndex = 0;
-        Assert.Equal(2, list.Items.Count);
-        Ui.Get<CheckBox>(form, "chkAll").Checked = true;
-        Ui.Pump(() => list.Items.Count == 3);
-        Assert.Contains(list.Items.Cast<ListViewItem>(), i => i.Text == "Erster" && i.SubItems[5].Text == "Sie");
+            filter.SelectedIndex = 0;
+            Assert.Equal(2, list.Items.Count);
+            Ui.Get<CheckBox>(form, "chkAll").Checked = true;
+            Ui.Pump(() => list.Items.Count == 3);
+            Assert.Contains(list.Items.Cast<ListViewItem>(), i => i.Text == "Erster" && i.SubItems[5].Text == "Sie");
+        });
     }
 
     [Fact]
     public void DetailShowsTheThreadTakesAReplyAndMovesTheEntry()
     {
-        var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"), new FeedbackUiOptions { DefaultName = "Eva" });
-        var id = Submit(ui, "Bitte ein dunkles Design");
-        using var form = new SuggestionDetailForm(ui, id);
-        form.Show();
-        var thread = Ui.Get<RichTextBox>(form, "rtbThread");
-        var column = Ui.Get<ComboBox>(form, "cboColumn");
-        Ui.Pump(() => Ui.Get<TextBox>(form, "txtSuggestion").Text.Length > 0);
-        Assert.Equal("Ihr Vorschlag:", Ui.Get<Label>(form, "lblSuggestion").Text);
-        Assert.StartsWith("Noch keine Antworten", thread.Text);
+        Ui.Run(() =>
+        {
+            var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"), new FeedbackUiOptions { DefaultName = "Eva" });
+            var id = Submit(ui, "Bitte ein dunkles Design");
+            using var form = new SuggestionDetailForm(ui, id);
+            form.Show();
+            var thread = Ui.Get<RichTextBox>(form, "rtbThread");
+            var column = Ui.Get<ComboBox>(form, "cboColumn");
+            Ui.Pump(() => Ui.Get<TextBox>(form, "txtSuggestion").Text.Length > 0);
+            Assert.Equal("Ihr Vorschlag:", Ui.Get<Label>(form, "lblSuggestion").Text);
+            Assert.StartsWith("Noch keine Antworten", thread.Text);
 
-        Ui.Get<TextBox>(form, "txtReply").Text = "Gern auch kontrastreich";
-        Ui.Get<Button>(form, "btnSend").PerformClick();
-        Ui.Pump(() => thread.Text.Contains("Gern auch kontrastreich"));
-        Assert.StartsWith("Sie", thread.Text);
+            Ui.Get<TextBox>(form, "txtReply").Text = "Gern auch kontrastreich";
+            Ui.Get<Button>(form, "btnSend").PerformClick();
+            Ui.Pump(() => thread.Text.Contains("Gern auch kontrastreich"));
+            Assert.StartsWith("Sie", thread.Text);
 
-        column.SelectedIndex = column.Items.Count - 1;
-        var move = Ui.Get<Button>(form, "btnMove");
-        Assert.True(move.Enabled);
-        move.PerformClick();
-        Ui.Pump(() => Ui.Get<Label>(form, "lblStatus").Text == "Erledigt ✓");
-        Assert.False(move.Enabled);
+            column.SelectedIndex = column.Items.Count - 1;
+            var move = Ui.Get<Button>(form, "btnMove");
+            Assert.True(move.Enabled);
+            move.PerformClick();
+            Ui.Pump(() => Ui.Get<Label>(form, "lblStatus").Text == "Erledigt ✓");
+            Assert.False(move.Enabled);
+        });
     }
 
     [Fact]
     public void VotesFormCastsTheChosenOption()
     {
-        var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"));
-        Assert.True(Ui.Wait(() => ui.IsVotingOfferedAsync()));
-        using var form = new SuggestionVotesForm(ui);
-        form.Show();
-        var list = Ui.Get<ListView>(form, "lvVotes");
-        Ui.Pump(() => list.Items.Count == 2);
-        var option = Ui.Get<ComboBox>(form, "cboOption");
-        list.Items[1].Selected = true;
-        Assert.False(option.Enabled);
-        list.Items[0].Selected = true;
-        option.SelectedIndex = 1;
-        Ui.Get<Button>(form, "btnVote").PerformClick();
-        Ui.Pump(() => list.Items.Count == 2 && list.Items[0].SubItems[2].Text == "Export als PDF");
-        Assert.Equal("Export als PDF", Ui.Wait(() => ui.Client.GetVotesAsync(true))[0].Mine);
+        Ui.Run(() =>
+        {
+            var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"));
+            Assert.True(Ui.Wait(() => ui.IsVotingOfferedAsync()));
+            using var form = new SuggestionVotesForm(ui);
+            form.Show();
+            var list = Ui.Get<ListView>(form, "lvVotes");
+            Ui.Pump(() => list.Items.Count == 2);
+            var option = Ui.Get<ComboBox>(form, "cboOption");
+            list.Items[1].Selected = true;
+            Assert.False(option.Enabled);
+            list.Items[0].Selected = true;
+            option.SelectedIndex = 1;
+            Ui.Get<Button>(form, "btnVote").PerformClick();
+            Ui.Pump(() => list.Items.Count == 2 && list.Items[0].SubItems[2].Text == "Export als PDF");
+            Assert.Equal("Export als PDF", Ui.Wait(() => ui.Client.GetVotesAsync(true))[0].Mine);
+        });
     }
 
     [Fact]
     public void UpdateInfosAreSubscribedThenUnsubscribed()
     {
-        var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"));
-        Ui.Reset(DialogResult.Yes);
-        var subscribe = ui.ShowUpdatesAsync(null!);
-        Ui.Pump(() => subscribe.IsCompleted);
-        Assert.True(Ui.Wait(() => ui.Client.GetUpdatesAsync()).Subscribed);
-        var unsubscribe = ui.ShowUpdatesAsync(null!);
-        Ui.Pump(() => unsubscribe.IsCompleted);
-        Assert.False(Ui.Wait(() => ui.Client.GetUpdatesAsync()).Subscribed);
-        Assert.Contains(Ui.Messages, m => m.Contains("Abbestellt"));
+        Ui.Run(() =>
+        {
+            var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"));
+            Ui.Reset(DialogResult.Yes);
+            var subscribe = ui.ShowUpdatesAsync(null!);
+            Ui.Pump(() => subscribe.IsCompleted);
+            Assert.True(Ui.Wait(() => ui.Client.GetUpdatesAsync()).Subscribed);
+            var unsubscribe = ui.ShowUpdatesAsync(null!);
+            Ui.Pump(() => unsubscribe.IsCompleted);
+            Assert.False(Ui.Wait(() => ui.Client.GetUpdatesAsync()).Subscribed);
+            Assert.Contains(Ui.Messages, m => m.Contains("Abbestellt"));
+        });
     }
 
     [Fact]
     public void EmailSignInConfirmsTheAddressWithTheCode()
     {
-        var identity = FeedbackIdentity.VerifiedEmail(_folder, _product);
-        var ui = NewUi(identity);
-        using var form = new EmailSignInForm(ui);
-        form.Show();
-        Ui.Get<TextBox>(form, "txtEmail").Text = "eva@example.org";
-        Ui.Get<Button>(form, "btnSendCode").PerformClick();
-        Ui.Pump(() => Ui.Get<Label>(form, "lblStatus").Text.Contains("unterwegs"));
-        var confirm = Ui.Get<Button>(form, "btnConfirm");
-        Ui.Get<TextBox>(form, "txtCode").Text = "12345";
-        Assert.False(confirm.Enabled);
-        Ui.Get<TextBox>(form, "txtCode").Text = File.ReadAllLines(_server.CodeFile).Last(l => l.StartsWith("eva@example.org ")).Split(' ')[1];
-        confirm.PerformClick();
-        Ui.Pump(() => form.DialogResult == DialogResult.OK);
-        Assert.True(identity.IsReady);
-        Assert.True(ui.EnsureSignedIn(null!));
+        Ui.Run(() =>
+        {
+            var identity = FeedbackIdentity.VerifiedEmail(_folder, _product);
+            var ui = NewUi(identity);
+            using var form = new EmailSignInForm(ui);
+            form.Show();
+            Ui.Get<TextBox>(form, "txtEmail").Text = "eva@example.org";
+            Ui.Get<Button>(form, "btnSendCode").PerformClick();
+            Ui.Pump(() => Ui.Get<Label>(form, "lblStatus").Text.Contains("unterwegs"));
+            var confirm = Ui.Get<Button>(form, "btnConfirm");
+            Ui.Get<TextBox>(form, "txtCode").Text = "12345";
+            Assert.False(confirm.Enabled);
+            Ui.Get<TextBox>(form, "txtCode").Text = File.ReadAllLines(_server.CodeFile).Last(l => l.StartsWith("eva@example.org ")).Split(' ')[1];
+            confirm.PerformClick();
+            Ui.Pump(() => form.DialogResult == DialogResult.OK);
+            Assert.True(identity.IsReady);
+            Assert.True(ui.EnsureSignedIn(null!));
+        });
     }
 
     [Fact]
     public void ImageToolsKeepAttachmentsWithinTheLimit()
     {
-        var big = Path.Combine(_folder, "gross.bmp");
-        using (var bitmap = new Bitmap(400, 300))
+        Ui.Run(() =>
         {
-            using (var g = Graphics.FromImage(bitmap)) g.FillEllipse(Brushes.Teal, 0, 0, 400, 300);
-            bitmap.Save(big, System.Drawing.Imaging.ImageFormat.Bmp);
-        }
-        var (shrunk, none) = ImageTools.FromFile(big, 20_000);
-        Assert.Null(none);
-        Assert.True(shrunk!.Data.Length <= 20_000 && shrunk.IsImage);
-        Assert.NotNull(ImageTools.FromAnyFile(big, 20_000).Error);
+            var big = Path.Combine(_folder, "gross.bmp");
+            using (var bitmap = new Bitmap(400, 300))
+            {
+                using (var g = Graphics.FromImage(bitmap)) g.FillEllipse(Brushes.Teal, 0, 0, 400, 300);
+                bitmap.Save(big, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+            var (shrunk, none) = ImageTools.FromFile(big, 20_000);
+            Assert.Null(none);
+            Assert.True(shrunk!.Data.Length <= 20_000 && shrunk.IsImage);
+            Assert.NotNull(ImageTools.FromAnyFile(big, 20_000).Error);
 
-        var fake = Path.Combine(_folder, "kaputt.png");
-        File.WriteAllText(fake, "kein Bild");
-        Assert.Contains("kein lesbares Bild", ImageTools.FromFile(fake, 20_000).Error);
-        Assert.Equal("kaputt.png", ImageTools.FromAnyFile(fake, 20_000).Attachment!.FileName);
-        Assert.Null(ImageTools.Load(new byte[] { 1, 2, 3 }));
-        Assert.Contains("konnte nicht gelesen werden", ImageTools.FromAnyFile(Path.Combine(_folder, "fehlt.txt"), 100).Error);
-        Assert.False(ImageTools.IsImageFile("notiz.txt"));
+            var fake = Path.Combine(_folder, "kaputt.png");
+            File.WriteAllText(fake, "kein Bild");
+            Assert.Contains("kein lesbares Bild", ImageTools.FromFile(fake, 20_000).Error);
+            Assert.Equal("kaputt.png", ImageTools.FromAnyFile(fake, 20_000).Attachment!.FileName);
+            Assert.Null(ImageTools.Load(new byte[] { 1, 2, 3 }));
+            Assert.Contains("konnte nicht gelesen werden", ImageTools.FromAnyFile(Path.Combine(_folder, "fehlt.txt"), 100).Error);
+            Assert.False(ImageTools.IsImageFile("notiz.txt"));
+        });
     }
 }

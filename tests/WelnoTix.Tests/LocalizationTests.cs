@@ -111,23 +111,26 @@ public sealed class LocalizationTests : IDisposable
     [Fact]
     public void ApplyTranslatesAFormWithMenuTooltipAndColumns()
     {
-        Localizer.SetLanguage("en");
-        using var form = new TestForm();
-        WinFormsLocalizer.Apply(form);
-        Assert.Equal("Test view", form.Text);
-        Assert.Equal("Open test file…", form.MenuItem.Text);
-        Assert.Equal("Test tip", form.Tip.GetToolTip(form.Label));
-        Assert.Equal("Test name:", form.Label.Text);
-        Assert.Equal("Test column", form.List.Columns[0].Text);
-        Assert.Equal("Testname", form.Box.Text);
-        Assert.Equal("Test name", form.Combo.Items[0]);
-        Assert.Equal("Test name", form.Custom);
+        Ui.Run(() =>
+        {
+            Localizer.SetLanguage("en");
+            using var form = new TestForm();
+            WinFormsLocalizer.Apply(form);
+            Assert.Equal("Test view", form.Text);
+            Assert.Equal("Open test file…", form.MenuItem.Text);
+            Assert.Equal("Test tip", form.Tip.GetToolTip(form.Label));
+            Assert.Equal("Test name:", form.Label.Text);
+            Assert.Equal("Test column", form.List.Columns[0].Text);
+            Assert.Equal("Testname", form.Box.Text);
+            Assert.Equal("Test name", form.Combo.Items[0]);
+            Assert.Equal("Test name", form.Custom);
 
-        Localizer.SetLanguage("fr");
-        Assert.Equal("Nom de test :", WinFormsLocalizer.Translate("Testname:"));
-        Assert.Equal("Nom de test...", WinFormsLocalizer.Translate("Testname..."));
-        Assert.Equal("Nom de test", WinFormsLocalizer.Translate("Test&name"));
-        Assert.Equal("", WinFormsLocalizer.Translate(null!));
+            Localizer.SetLanguage("fr");
+            Assert.Equal("Nom de test :", WinFormsLocalizer.Translate("Testname:"));
+            Assert.Equal("Nom de test...", WinFormsLocalizer.Translate("Testname..."));
+            Assert.Equal("Nom de test", WinFormsLocalizer.Translate("Test&name"));
+            Assert.Equal("", WinFormsLocalizer.Translate(null!));
+        });
     }
 
     private sealed class TestForm : Form, WelnoTix.Localization.WinForms.ILocalizable

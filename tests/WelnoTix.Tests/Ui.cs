@@ -1,19 +1,52 @@
+using System.Collections.Concurrent;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Timer = System.Windows.Forms.Timer;
 
 namespace WelnoTix.Tests;
 
 /// <summary>
 /// Drives real forms as a user does: pumps the message loop until a condition holds, and answers
-/// message boxes (which would block a test), keeping their texts.
+/// message boxes (which would block a test), keeping their texts. All of it runs on one thread,
+/// since Mono's WinForms posts every async continuation to the thread that used it first.
 /// </summary>
 internal static class Ui
 {
     public static readonly List<string> Messages = [];
     public static DialogResult Answer = DialogResult.OK;
     private static Timer? _timer;
+    private static readonly BlockingCollection<Action> Work = [];
+    private static readonly Thread Thread = StartThread();
 
-    public static void Reset(DialogResult answer = DialogResult.OK)
+    private static Thread StartThread()
+    {
+        var thread = new Thread(() => { foreach (var action in Work.GetConsumingEnumerable()) action(); }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return thread;
+    }
+
+    /// <summary>Runs a test body on the UI thread and waits for it.</summary>
+    public static void Run(Action body)
+    {
+        if (Thread.CurrentThread == Ui.Thread)
+        {
+            body();
+            return;
+        }
+        ExceptionDispatchInfo? error = null;
+        using var done = new ManualResetEventSlim();
+        Work.Add(() =>
+        {
+            try { body(); }
+            catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        error?.Throw();
+    }
+
+    public static void Reset(DialogResult answer = DialogResult.OK) => Run(() =>
     {
         Messages.Clear();
         Answer = answer;
@@ -29,7 +62,7 @@ internal static class Ui
             }
         };
         _timer.Start();
-    }
+    });
 
     public static void Pump(Func<bool> until, int seconds = 15)
     {
