@@ -162,4 +162,29 @@ public sealed class AppServicesTests : IDisposable
             Assert.EndsWith("Mehr Farben", mail.Text);
         });
     }
+
+    [Fact]
+    public void DialogsShowTheirEnglishTextsAfterChoosingEnglish()
+    {
+        Ui.Run(() =>
+        {
+            Localization.Localizer.SetLanguage("en");
+            try
+            {
+                var services = Services(AppFeatures.Feedback | AppFeatures.License);
+                using var dialog = services.CreateLicenseDialog();
+                using var submit = services.CreateFeedbackUi().CreateSubmitForm();
+                var menu = services.CreateHelpMenuItems(null!);
+                Assert.Equal(("Licence", "Request &licence", "Send a suggestion / report a bug"),
+                    (dialog.Text, Ui.Get<Button>(dialog, "btnRequest").Text, submit.Text));
+                Assert.Equal("&Send a suggestion / report a bug…", menu[0].Text);
+                Assert.Equal("Sugges&tion for improvement", Ui.Get<RadioButton>(submit, "rbSuggestion").Text);
+                Assert.Empty(Localization.Localizer.Missing);
+            }
+            finally
+            {
+                Localization.Localizer.SetLanguage("de");
+            }
+        });
+    }
 }

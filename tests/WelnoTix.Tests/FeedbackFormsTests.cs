@@ -78,6 +78,14 @@ public sealed class FeedbackFormsTests : IDisposable
             Ui.Pump(() => form.DialogResult == DialogResult.OK);
             Assert.Equal("[Fehler] Absturz", handed!.Text);
             Assert.Contains(Ui.Messages, m => m.Contains("per E-Mail gesendet"));
+
+            using var alone = NewUi(FeedbackIdentity.Device(_folder), url: "http://127.0.0.1:1").CreateSubmitForm();
+            alone.Show();
+            Ui.Get<TextBox>(alone, "txtText").Text = "Ohne Server";
+            Ui.Get<Button>(alone, "btnSend").PerformClick();
+            Ui.Pump(() => Ui.Messages.Any(m => m.Contains("Zwischenablage")));
+            Assert.EndsWith("Ohne Server", Clipboard.GetText());
+            Assert.Equal(DialogResult.None, alone.DialogResult);
         });
     }
 
