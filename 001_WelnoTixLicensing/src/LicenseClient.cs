@@ -323,7 +323,7 @@ public sealed class LicenseClient
             // A 400 answer is a rejection to show the user, with the server's text when present.
             return new LicenseRequestResult(false, false, problem?.Error ?? "Die Angaben wurden abgelehnt.");
         }
-        // Any other status throws and carries the status code.
+        // Any other status throws, with the status code in the message.
         throw new HttpRequestException($"Lizenz-API: {(int)response.StatusCode} {response.ReasonPhrase}");
     }
 

@@ -21,11 +21,6 @@ public sealed class LicensePublicKeys
             {
                 using var rsa = new RSACryptoServiceProvider();
                 rsa.FromXmlString(xml);
-                if (!rsa.PublicOnly)
-                {
-                    // A key that carries its private part must not be shipped for verifying.
-                    continue;
-                }
                 if (rsa.VerifyData(data, CryptoConfig.MapNameToOID("SHA256"), signature))
                 {
                     return true;
