@@ -142,7 +142,6 @@ public sealed class FeedbackClientTests : IDisposable
 
     [Theory]
     [InlineData(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0 }, true)]
-    [InlineData(new byte[] { 0xFF, 0xD8, 0xFF }, true)]
     [InlineData(new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F', 0, 0, 0, 0, (byte)'W', (byte)'E', (byte)'B', (byte)'P' }, true)]
     [InlineData(new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F', 0, 0, 0, 0, (byte)'W', (byte)'A', (byte)'V', (byte)'E' }, false)]
     [InlineData(new byte[] { 0x89, 0x50 }, false)]

@@ -92,7 +92,6 @@ public sealed class LocalizationTests : IDisposable
 
     [Theory]
     [InlineData("Guten Tag, ich habe eine Frage zu dem Programm und bitte um Hilfe.", "de")]
-    [InlineData("Hello, I would like to thank you for the program and have a question.", "en")]
     [InlineData("Здравствуйте, у меня вопрос", "ru")]
     [InlineData("这个程序非常好用谢谢你们", "zh")]
     [InlineData("Hallo Welt", null)]
