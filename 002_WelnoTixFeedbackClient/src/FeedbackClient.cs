@@ -124,7 +124,7 @@ public sealed class FeedbackClient
     public Task<FeedbackDetail> GetAsync(string id, CancellationToken cancellationToken = default)
         => GetJsonAsync<FeedbackDetail>("entries/" + Uri.EscapeDataString(id), cancellationToken);
 
-    /// <summary>Sendet den Beitrag; danach sind <see cref="FeedbackSubmission.Id"/> und <see cref="FeedbackSubmission.UpdatesSubscribed"/> gesetzt.</summary>
+    /// <summary>Sendet den Beitrag; danach ist <see cref="FeedbackSubmission.UpdatesSubscribed"/> gesetzt.</summary>
     public async Task SubmitAsync(FeedbackSubmission submission, CancellationToken cancellationToken = default)
     {
         using var response = await SendAsync(HttpMethod.Post, "entries", new
@@ -139,7 +139,6 @@ public sealed class FeedbackClient
             Files = submission.Images.Select(a => new { a.FileName, a.Data })
         }, cancellationToken);
         var answer = await ReadAsync<SubmitAnswer>(response, cancellationToken);
-        submission.Id = answer.Id;
         submission.UpdatesSubscribed = answer.UpdatesSubscribed;
     }
 
@@ -289,7 +288,6 @@ public sealed class FeedbackClient
 
     private sealed class SubmitAnswer
     {
-        public string Id { get; set; } = string.Empty;
         public bool UpdatesSubscribed { get; set; }
     }
 

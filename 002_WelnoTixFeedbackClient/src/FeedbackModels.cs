@@ -94,8 +94,6 @@ public sealed class FeedbackSubmission
     public bool IsBug { get; set; }
     public bool SubscribeUpdates { get; set; }
     public List<FeedbackAttachment> Images { get; } = [];
-    /// <summary>Vom Server vergeben, nach dem Senden gesetzt.</summary>
-    public string Id { get; set; } = string.Empty;
     /// <summary>Nach dem Senden: ob die Update-Infos bestellt sind.</summary>
     public bool UpdatesSubscribed { get; set; }
 }

@@ -64,21 +64,22 @@ public sealed class FeedbackClientTests : IDisposable
         var client = Client(FeedbackIdentity.Device(_folder), FeedbackBoard.Support);
         var submission = new FeedbackSubmission { Text = "Absturz beim Speichern" };
         await client.SubmitAsync(submission);
-        await client.CommentAsync(submission.Id, "Eva", "Noch ein Detail", new[] { new FeedbackAttachment("a.txt", Encoding.UTF8.GetBytes("abc")) });
+        var id = Assert.Single(await client.ListAsync(false)).Id;
+        await client.CommentAsync(id, "Eva", "Noch ein Detail", new[] { new FeedbackAttachment("a.txt", Encoding.UTF8.GetBytes("abc")) });
         var done = (await client.GetColumnsAsync()).Single(c => c.Done);
-        await client.MoveAsync(submission.Id, done.Id);
+        await client.MoveAsync(id, done.Id);
 
-        var detail = await client.GetAsync(submission.Id);
+        var detail = await client.GetAsync(id);
         Assert.Equal(done.Name, detail.Status.Name);
         Assert.NotNull(detail.DoneUtc);
         var comment = Assert.Single(detail.Comments);
         Assert.Equal(("Eva", "Noch ein Detail", "a.txt"), (comment.Author, comment.Text, Assert.Single(comment.Attachments).FileName));
         var target = new MemoryStream();
-        await client.DownloadAsync(submission.Id, comment.Files[0].Id, target);
+        await client.DownloadAsync(id, comment.Files[0].Id, target);
         Assert.Equal("abc", Encoding.UTF8.GetString(target.ToArray()));
 
         var stranger = Client(FeedbackIdentity.License("x@example.org", "K"), FeedbackBoard.Support);
-        var error = await Assert.ThrowsAsync<FeedbackException>(() => stranger.MoveAsync(submission.Id, done.Id));
+        var error = await Assert.ThrowsAsync<FeedbackException>(() => stranger.MoveAsync(id, done.Id));
         Assert.Equal(HttpStatusCode.Forbidden, error.StatusCode);
         Assert.False(error.IsUnreachable);
     }

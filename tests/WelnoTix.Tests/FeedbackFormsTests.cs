@@ -93,7 +93,7 @@ public sealed class FeedbackFormsTests : IDisposable
     {
         var submission = new FeedbackSubmission { Text = text };
         Ui.Wait(async () => { await ui.Client.SubmitAsync(submission); return true; });
-        return submission.Id;
+        return Ui.Wait(() => ui.Client.ListAsync(false)).First(e => e.Text == text).Id;
     }
 
     [Fact]
