@@ -26,7 +26,8 @@ namespace WelnoTix
             public static bool TryCreate(string address, out MailAddress? result)
             {
                 try { result = new MailAddress(address); return true; }
-                catch (FormatException) { result = null; return false; }
+                catch (Exception e) when (e is FormatException or ArgumentException)
+                { result = null; return false; }
             }
         }
 

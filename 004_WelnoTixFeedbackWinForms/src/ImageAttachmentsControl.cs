@@ -8,8 +8,8 @@ namespace WelnoTix.Feedback.WinForms;
 /// <summary>
 /// Liste der Anhänge des Feedbacks: Dateien, die Zwischenablage oder ein Bildschirmfoto.
 /// Enthält eine Vorschau (verkleinerte Darstellung), die per Doppelklick die Vollbildansicht
-/// öffnet. Für das Bildschirmfoto wird der eigene Dialog ausgeblendet, damit er nicht im
-/// Bild ist; aufgenommen wird das <see cref="CaptureWindow">Capture-Fenster</see>.
+/// öffnet. Für das Bildschirmfoto wird der eigene Dialog vom Bildschirm geschoben, damit er
+/// nicht im Bild ist; aufgenommen wird das <see cref="CaptureWindow">Capture-Fenster</see>.
 /// </summary>
 public partial class ImageAttachmentsControl : UserControl
 {
@@ -212,7 +212,10 @@ public partial class ImageAttachmentsControl : UserControl
         // Without CaptureWindow, the owner of the hosting dialog is captured.
         var window = CaptureWindow ?? dialog?.Owner;
 
-        dialog?.Hide();
+        // Hiding a modal dialog would end its ShowDialog; it is moved off the screen instead.
+        var location = dialog?.Location ?? Point.Empty;
+        if (dialog is not null)
+            dialog.Location = new Point(-32000, -32000);
         try
         {
             await Task.Delay(400); // Fenster sicher aus dem Bild entfernen
@@ -227,11 +230,11 @@ public partial class ImageAttachmentsControl : UserControl
         }
         finally
         {
-            // The dialog may have been closed during the delay, so it is shown again only if it
+            // The dialog may have been closed during the delay, so it is put back only if it
             // still exists; finally restores it even when the capture throws.
             if (dialog is not null && !dialog.IsDisposed)
             {
-                dialog.Show();
+                dialog.Location = location;
                 dialog.Activate();
             }
         }

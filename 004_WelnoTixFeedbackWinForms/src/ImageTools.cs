@@ -118,7 +118,8 @@ public static class ImageTools
     /// <summary>Ein Bildschirmfoto des Fensters, ohne Fenster des ganzen Bildschirms.</summary>
     public static Bitmap Capture(Form? form)
     {
-        var bounds = form?.Bounds ?? Screen.PrimaryScreen.Bounds;
+        // Only the part on the screen: X11 refuses a capture that reaches beyond it.
+        var bounds = form is null ? Screen.PrimaryScreen.Bounds : Rectangle.Intersect(form.Bounds, SystemInformation.VirtualScreen);
         var shot = new Bitmap(Math.Max(1, bounds.Width), Math.Max(1, bounds.Height));
         using var g = Graphics.FromImage(shot);
         g.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);

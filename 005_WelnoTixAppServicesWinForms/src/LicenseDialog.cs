@@ -135,7 +135,7 @@ public class LicenseDialog : Form
 		data.Company = txtCompany.Text.Trim();
 		data.Address = txtAddress.Text.Trim();
 		data.Email = email;
-		data.Plan = (cboPlan.SelectedItem as LicensePlanInfo)?.Id ?? string.Empty;
+		data.Plan = (cboPlan.SelectedItem as LicensePlanInfo)?.Id ?? data.Plan;
 		data.RequestedUtc = DateTime.UtcNow;
 		License.Save(data);
 

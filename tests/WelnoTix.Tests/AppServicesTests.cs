@@ -99,6 +99,10 @@ public sealed class AppServicesTests : IDisposable
             Ui.Pump(() => Ui.Get<ComboBox>(dialog, "cboPlan").SelectedItem is not null);
             Assert.Equal("yearly", ((LicensePlanInfo)Ui.Get<ComboBox>(dialog, "cboPlan").SelectedItem).Id);
             Assert.StartsWith("Nicht lizenziert", Ui.Get<Label>(dialog, "lblState").Text);
+            Ui.Get<Button>(dialog, "btnRequest").PerformClick();
+            Ui.Pump(() => Ui.Messages.Count > 0);
+            Assert.Contains("gültige E-Mail-Adresse", Ui.Messages[0]);
+            Ui.Messages.Clear();
             Request(dialog);
             Assert.Contains("Dieser Server stellt keine Lizenzen aus", Ui.Messages[0]);
             var saved = services.License!.Load();
@@ -114,6 +118,7 @@ public sealed class AppServicesTests : IDisposable
         Ui.Run(() =>
         {
             var services = Services(url: "http://127.0.0.1:1");
+            services.License!.Save(new LicenseData { Plan = "trial" });
             using var dialog = services.CreateLicenseDialog();
             dialog.Show();
             Ui.Pump(() => !Ui.Get<ComboBox>(dialog, "cboPlan").Enabled);
@@ -121,6 +126,7 @@ public sealed class AppServicesTests : IDisposable
             var mail = Assert.Single(_mails);
             Assert.Equal(("support@vendor.example", "eva@example.org"), (mail.To, mail.ReplyToEmail));
             Assert.Contains("Name: Eva", mail.Text);
+            Assert.Contains("Lizenzform: trial", mail.Text);
             Assert.Contains("Testpost", Ui.Messages[0]);
         });
     }
@@ -175,7 +181,7 @@ public sealed class AppServicesTests : IDisposable
                 using var dialog = services.CreateLicenseDialog();
                 using var submit = services.CreateFeedbackUi().CreateSubmitForm();
                 var menu = services.CreateHelpMenuItems(null!);
-                Assert.Equal(("Licence", "Request &licence", "Send a suggestion / report a bug"),
+                Assert.Equal(("Licence", "&Request licence", "Send a suggestion / report a bug"),
                     (dialog.Text, Ui.Get<Button>(dialog, "btnRequest").Text, submit.Text));
                 Assert.Equal("&Send a suggestion / report a bug…", menu[0].Text);
                 Assert.Equal("Sugges&tion for improvement", Ui.Get<RadioButton>(submit, "rbSuggestion").Text);

@@ -61,6 +61,31 @@ public sealed class FeedbackFormsTests : IDisposable
     }
 
     [Fact]
+    public void ScreenshotKeepsTheModalDialogOpenAndInPlace()
+    {
+        Ui.Run(() =>
+        {
+            using var form = NewUi(FeedbackIdentity.Device(_folder)).CreateSubmitForm();
+            var attachments = Ui.Get<ImageAttachmentsControl>(form, "attachments");
+            var place = Point.Empty;
+            var seen = (Visible: false, InPlace: false);
+            form.Shown += (_, _) => { place = form.Location; Ui.Get<Button>(attachments, "btnScreenshot").PerformClick(); };
+            using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (_, _) =>
+            {
+                if (attachments.Attachments.Count == 0) return;
+                timer.Stop();
+                seen = (form.Visible, form.Location == place);
+                form.Close();
+            };
+            timer.Start();
+            form.ShowDialog();
+            Assert.Equal((true, true), seen);
+            Assert.StartsWith("bildschirmfoto-", Assert.Single(attachments.Attachments).FileName);
+        });
+    }
+
+    [Fact]
     public void UnreachableServerHandsTheTextToTheFallback()
     {
         Ui.Run(() =>
@@ -238,6 +263,11 @@ public sealed class FeedbackFormsTests : IDisposable
             Assert.Null(ImageTools.Load(new byte[] { 1, 2, 3 }));
             Assert.Contains("konnte nicht gelesen werden", ImageTools.FromAnyFile(Path.Combine(_folder, "fehlt.txt"), 100).Error);
             Assert.False(ImageTools.IsImageFile("notiz.txt"));
+
+            using var partly = new Form { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(-100, 50, 300, 200) };
+            partly.Show();
+            using var shot = ImageTools.Capture(partly);
+            Assert.Equal(Rectangle.Intersect(partly.Bounds, SystemInformation.VirtualScreen).Size, shot.Size);
         });
     }
 }
