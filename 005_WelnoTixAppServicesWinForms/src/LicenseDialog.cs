@@ -113,7 +113,7 @@ public class LicenseDialog : Form
 		}
 		catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or InvalidOperationException or System.Text.Json.JsonException)
 		{
-			// Ohne Lizenz-API bleibt nur die Anfrage per E-Mail, mit der Standard-Lizenzform.
+			// Ohne Lizenz-API bleibt nur die Anfrage per E-Mail, mit der zuletzt gespeicherten Lizenzform.
 			_services.Log(L.T("Lizenzformen laden"), ex);
 			cboPlan.Enabled = false;
 		}
