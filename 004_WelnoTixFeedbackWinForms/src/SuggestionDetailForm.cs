@@ -393,9 +393,9 @@ public partial class SuggestionDetailForm : Form
         }
         catch (FeedbackException error)
         {
-            MessageBox.Show(this, L.T("Das Verschieben ist fehlgeschlagen: ") + error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
             if (!IsDisposed)
             {
+                MessageBox.Show(this, L.T("Das Verschieben ist fehlgeschlagen: ") + error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // LoadDetailAsync handles its own errors, so only a failed MoveAsync gets here.
                 // Recompute the button state, which was turned off above.
                 cboColumn_SelectedIndexChanged(cboColumn, EventArgs.Empty);
@@ -458,7 +458,10 @@ public partial class SuggestionDetailForm : Form
         }
         catch (FeedbackException error)
         {
-            MessageBox.Show(this, L.T("Der Kommentar konnte nicht gesendet werden: ") + error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!IsDisposed)
+            {
+                MessageBox.Show(this, L.T("Der Kommentar konnte nicht gesendet werden: ") + error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
         }
         finally
         {

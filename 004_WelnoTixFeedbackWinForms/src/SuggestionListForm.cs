@@ -66,6 +66,9 @@ public partial class SuggestionListForm : Form
             items.AddRange(statuses.Select(s => new StatusItem(s)));
         }
         catch (FeedbackException) { /* ohne Status keine Filterliste */ }
+        // The form may have been closed while the request ran.
+        if (IsDisposed)
+            return;
         // Hidden statuses are dropped by name. "(alle)" is always kept.
         var offered = items.Where(i => i.Column is null || !_ui.Options.HiddenStatuses.Contains(i.Column.Name)).ToList();
         // Der Standard-Status ist der Standard-Filter der Liste – nur ohne eigene Auswahl.
@@ -84,7 +87,7 @@ public partial class SuggestionListForm : Form
 
     private async Task LoadListAsync(string? select = null)
     {
-        if (_ui is null)
+        if (_ui is null || IsDisposed)
             return;
         // Without an explicit id, the current selection is kept across the reload.
         select ??= lvSuggestions.SelectedItems.Count > 0 ? ((FeedbackSummary)lvSuggestions.SelectedItems[0].Tag!).Id : null;

@@ -191,6 +191,9 @@ public class SuggestionSubmitForm : Form
         try
         {
             await _ui.Client.SubmitAsync(submission);
+            // The dialog may have been closed while it was sent; the entry has arrived all the same.
+            if (IsDisposed)
+                return;
             var link = _ui.CanShowMine
                 ? L.T(" Antworten und den Stand sehen Sie unter „{0}“.", _ui.Texts.MineTitle) : string.Empty;
             if (submission.UpdatesSubscribed)
@@ -201,8 +204,9 @@ public class SuggestionSubmitForm : Form
         catch (FeedbackException ex) when (!ex.IsUnreachable)
         {
             // Server da, hat es aber abgelehnt
-            MessageBox.Show(this, _ui.Texts.Rejected + ex.Message, Text,
-                MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (!IsDisposed)
+                MessageBox.Show(this, _ui.Texts.Rejected + ex.Message, Text,
+                    MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
         catch (FeedbackException ex)
         {
@@ -233,8 +237,9 @@ public class SuggestionSubmitForm : Form
                 // OK. False or an exception falls through to the clipboard copy.
                 if (await sendAnyway(this, fallback))
                 {
-                    MessageBox.Show(this, _ui.Texts.SentByMail, Text,
-                        MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    if (!IsDisposed)
+                        MessageBox.Show(this, _ui.Texts.SentByMail, Text,
+                            MessageBoxButtons.OK, MessageBoxIcon.Information);
                     DialogResult = DialogResult.OK;
                     return;
                 }
@@ -253,8 +258,9 @@ public class SuggestionSubmitForm : Form
         };
         // Only text reaches the clipboard. Images and attachments are left out.
         Clipboard.SetText(string.Join(Environment.NewLine, lines));
-        MessageBox.Show(this, string.Format(_ui.Texts.NotSentFormat, _ui.Options.Vendor),
-            Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        if (!IsDisposed)
+            MessageBox.Show(this, string.Format(_ui.Texts.NotSentFormat, _ui.Options.Vendor),
+                Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 
     protected override void Dispose(bool disposing)

@@ -109,9 +109,11 @@ public class SuggestionVotesForm : Form
         }
         catch (FeedbackException ex)
         {
-            MessageBox.Show(this, L.T("Die Stimme konnte nicht abgegeben werden: ") + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
             if (!IsDisposed)
+            {
+                MessageBox.Show(this, L.T("Die Stimme konnte nicht abgegeben werden: ") + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 cboOption_SelectedIndexChanged(cboOption, EventArgs.Empty);
+            }
         }
         finally
         {

@@ -147,7 +147,8 @@ public class LicenseDialog : Form
 			var text = !result.Sent ? L.T("Die Anfrage wurde abgelehnt: ") + result.Error
 				: result.PaymentRequired ? L.T("Ihre Anfrage ist eingegangen. Sie erhalten per E-Mail die Angaben zur Zahlung; danach kommt der Lizenzschlüssel.")
 				: L.T("Ihre Anfrage ist eingegangen. Den Lizenzschlüssel erhalten Sie per E-Mail an {0}.", email);
-			MessageBox.Show(this, text, Text, MessageBoxButtons.OK, result.Sent ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+			if (!IsDisposed)
+				MessageBox.Show(this, text, Text, MessageBoxButtons.OK, result.Sent ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
 		}
 		catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or InvalidOperationException or System.Text.Json.JsonException)
 		{

@@ -109,6 +109,17 @@ public sealed class AppServicesTests : IDisposable
             Assert.Equal(("Eva", "yearly"), (saved.Name, saved.Plan));
             Assert.NotNull(saved.RequestedUtc);
             Assert.Empty(_mails);
+
+            using var closed = services.CreateLicenseDialog();
+            closed.Show();
+            Ui.Pump(() => Ui.Get<ComboBox>(closed, "cboPlan").SelectedItem is not null);
+            Ui.Messages.Clear();
+            Ui.Get<Button>(closed, "btnRequest").PerformClick();
+            closed.Close();
+            var end = DateTime.UtcNow.AddSeconds(2);
+            Ui.Pump(() => DateTime.UtcNow > end);
+            Assert.Empty(_mails);
+            Assert.Empty(Ui.Messages);
         });
     }
 

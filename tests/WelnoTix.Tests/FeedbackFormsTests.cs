@@ -179,6 +179,44 @@ public sealed class FeedbackFormsTests : IDisposable
     }
 
     [Fact]
+    public void FormsClosedWhileTheirRequestFailsStayQuiet()
+    {
+        Ui.Run(() =>
+        {
+            using var server = new StubServer();
+            var ui = NewUi(FeedbackIdentity.License("eva@example.org", "KEY"), url: server.Url);
+            using var detail = new SuggestionDetailForm(ui, Submit(ui, "Bitte ein dunkles Design"));
+            using var votes = new SuggestionVotesForm(ui);
+            using var submit = ui.CreateSubmitForm();
+            detail.Show();
+            votes.Show();
+            submit.Show();
+            var column = Ui.Get<ComboBox>(detail, "cboColumn");
+            var list = Ui.Get<ListView>(votes, "lvVotes");
+            Ui.Pump(() => column.Items.Count > 0 && Ui.Get<TextBox>(detail, "txtSuggestion").Text.Length > 0 && list.Items.Count == 2);
+            Ui.CatchCrashes();
+            server.Dispose();
+
+            Ui.Get<TextBox>(detail, "txtReply").Text = "Noch da?";
+            Ui.Get<Button>(detail, "btnSend").PerformClick();
+            column.SelectedIndex = column.Items.Count - 1;
+            Ui.Get<Button>(detail, "btnMove").PerformClick();
+            list.Items[0].Selected = true;
+            Ui.Get<ComboBox>(votes, "cboOption").SelectedIndex = 1;
+            Ui.Get<Button>(votes, "btnVote").PerformClick();
+            Ui.Get<TextBox>(submit, "txtText").Text = "Noch ein Vorschlag";
+            Ui.Get<Button>(submit, "btnSend").PerformClick();
+            detail.Close();
+            votes.Close();
+            submit.Close();
+            var end = DateTime.UtcNow.AddSeconds(2);
+            Ui.Pump(() => DateTime.UtcNow > end);
+            Assert.Empty(Ui.Crashes);
+            Assert.Empty(Ui.Messages);
+        });
+    }
+
+    [Fact]
     public void VotesFormCastsTheChosenOption()
     {
         Ui.Run(() =>

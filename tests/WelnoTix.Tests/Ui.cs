@@ -14,6 +14,8 @@ internal static class Ui
 {
     public static readonly List<string> Messages = [];
     public static DialogResult Answer = DialogResult.OK;
+    /// <summary>What async void handlers threw: Windows would crash on it, Mono's WinForms drops it.</summary>
+    public static readonly List<Exception> Crashes = [];
     private static Timer? _timer;
     private static readonly BlockingCollection<Action> Work = [];
     private static readonly Thread Thread = StartThread();
@@ -49,6 +51,7 @@ internal static class Ui
     public static void Reset(DialogResult answer = DialogResult.OK) => Run(() =>
     {
         Messages.Clear();
+        Crashes.Clear();
         Answer = answer;
         if (_timer is not null) return;
         _timer = new Timer { Interval = 50 };
@@ -78,10 +81,25 @@ internal static class Ui
     /// <summary>Waits for a call off the UI thread, whose context would wait for the blocked loop.</summary>
     public static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
 
+    /// <summary>Handlers started after this call put what they throw into <see cref="Crashes"/>. Mono's WinForms
+    /// installs its own context with each new control, so this comes after the forms are made.</summary>
+    public static void CatchCrashes()
+        => SynchronizationContext.SetSynchronizationContext(new CrashContext(SynchronizationContext.Current!));
+
     /// <summary>A designer field of a form.</summary>
     public static T Get<T>(object owner, string name)
         => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(owner)!;
 
     public static object? Call(object owner, string name, params object[] args)
         => owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(owner, args);
+
+    private sealed class CrashContext(SynchronizationContext inner) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback callback, object? state)
+            => inner.Post(_ => { try { callback(state); } catch (Exception ex) { Crashes.Add(ex); } }, null);
+
+        public override void Send(SendOrPostCallback callback, object? state) => inner.Send(callback, state);
+
+        public override SynchronizationContext CreateCopy() => this;
+    }
 }
