@@ -133,11 +133,12 @@ namespace WelnoTix.Localization.WinForms
                     }
 
                     break;
-                case ComboBox { DropDownStyle: ComboBoxStyle.DropDownList } combo:
+                // A list bound through DataSource shows its source's items; its Items can't be written.
+                case ComboBox { DropDownStyle: ComboBoxStyle.DropDownList, DataSource: null } combo:
                     ApplyStringItems(combo.Items);
                     break;
                 // CheckedListBox derives from ListBox, so both share this case.
-                case ListBox {  } list:
+                case ListBox { DataSource: null } list:
                     if (list is CheckedListBox checkedList)
                     {
                         ApplyStringItems(checkedList.Items);
@@ -261,7 +262,7 @@ namespace WelnoTix.Localization.WinForms
             SetIfChanged(item.ToolTipText, t => item.ToolTipText = t);
             SetIfChanged(item.AccessibleName, t => item.AccessibleName = t);
 
-            if (item is ToolStripComboBox { DropDownStyle: ComboBoxStyle.DropDownList } combo)
+            if (item is ToolStripComboBox { DropDownStyle: ComboBoxStyle.DropDownList, ComboBox.DataSource: null } combo)
             {
                 ApplyStringItems(combo.Items);
             }
@@ -297,7 +298,7 @@ namespace WelnoTix.Localization.WinForms
             SetIfChanged(column.HeaderText, t => column.HeaderText = t);
             SetIfChanged(column.ToolTipText, t => column.ToolTipText = t);
 
-            if (column is DataGridViewComboBoxColumn combo)
+            if (column is DataGridViewComboBoxColumn { DataSource: null } combo)
             {
                 ApplyStringItems(combo.Items);
             }

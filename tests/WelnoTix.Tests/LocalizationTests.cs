@@ -122,6 +122,7 @@ public sealed class LocalizationTests : IDisposable
             Assert.Equal("Test column", form.List.Columns[0].Text);
             Assert.Equal("Testname", form.Box.Text);
             Assert.Equal("Test name", form.Combo.Items[0]);
+            Assert.Equal("Testname", form.Bound.Items[0]);
             Assert.Equal("Test name", form.Custom);
 
             Localizer.SetLanguage("fr");
@@ -139,6 +140,7 @@ public sealed class LocalizationTests : IDisposable
         public readonly Label Label = new() { Text = "Testname:" };
         public readonly TextBox Box = new() { Text = "Testname" };
         public readonly ComboBox Combo = new() { DropDownStyle = ComboBoxStyle.DropDownList };
+        public readonly ComboBox Bound = new() { DropDownStyle = ComboBoxStyle.DropDownList };
         public readonly ListView List = new();
         public string Custom = "Testname";
 
@@ -150,7 +152,8 @@ public sealed class LocalizationTests : IDisposable
             Tip.SetToolTip(Label, "Testtipp");
             Combo.Items.Add("Testname");
             List.Columns.Add("Testspalte");
-            Controls.AddRange(new Control[] { menu, Label, Box, Combo, List });
+            Controls.AddRange(new Control[] { menu, Label, Box, Combo, Bound, List });
+            Bound.DataSource = new List<string> { "Testname" };
         }
 
         public void Localize(Func<string, string> translate) => Custom = translate(Custom);
