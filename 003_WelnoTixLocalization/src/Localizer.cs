@@ -80,6 +80,7 @@ public static class Localizer
     /// Stays 0 until the first lookup, then 1, so the load event is hooked only once.
     /// </summary>
     private static int _initialized;
+    private static readonly object InitLock = new();
 
     /// <summary>The code of the chosen language, one of <see cref="Languages"/> — German if none was chosen.</summary>
     public static string Language { get; private set; } = "de";
@@ -307,14 +308,18 @@ public static class Localizer
     /// <summary>Registers the catalogues of WelnoTix's assemblies, those loaded now and those loaded later — once.</summary>
     private static void EnsureInitialized()
     {
-        // Exchange makes two threads making their first lookup together register only once. The
-        // event is hooked before the scan so an assembly loaded in between is not missed. Seeing
-        // it twice is absorbed by LoadedAssemblies.
-        if ( Interlocked.Exchange( ref _initialized, 1 ) == 1 ) return;
+        // The lock makes two threads making their first lookup together register only once, and
+        // the second waits until the scan is done. The event is hooked before the scan so an
+        // assembly loaded in between is not missed. Seeing it twice is absorbed by LoadedAssemblies.
+        lock ( InitLock )
+        {
+            if ( _initialized == 1 ) return;
+            _initialized = 1;
 
-        AppDomain.CurrentDomain.AssemblyLoad += ( _, e ) => RegisterIfOurs( e.LoadedAssembly );
-        foreach ( var assembly in AppDomain.CurrentDomain.GetAssemblies() )
-            RegisterIfOurs( assembly );
+            AppDomain.CurrentDomain.AssemblyLoad += ( _, e ) => RegisterIfOurs( e.LoadedAssembly );
+            foreach ( var assembly in AppDomain.CurrentDomain.GetAssemblies() )
+                RegisterIfOurs( assembly );
+        }
     }
 
     private static void RegisterIfOurs( Assembly assembly )
