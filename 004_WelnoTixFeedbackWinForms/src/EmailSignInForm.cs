@@ -154,7 +154,7 @@ public class EmailSignInForm : Form
         lblCode.Text = "&Code:";
         // txtCode
         txtCode.Location = new Point(90, 109);
-        txtCode.MaxLength = 6;
+        txtCode.MaxLength = CodeLength;
         txtCode.Name = "txtCode";
         txtCode.Size = new Size(100, 23);
         txtCode.TabIndex = 5;
