@@ -43,7 +43,7 @@ public class SuggestionSubmitForm : Form
         txtName.Text = options.DefaultName;
         txtEmail.Text = options.DefaultEmail;
         var identity = ui.Client.Identity;
-        if (identity?.Email is { Length: > 0 } iemail)
+        if (identity?.Email is { Length: > 0 })
         {
             // Nutzer bleibt als Absender stehen; Feld nicht bearbeitbar
             txtEmail.Text = identity.Email;
