@@ -284,7 +284,6 @@ public partial class SuggestionDetailForm : Form
                 Tag = new LoadedImage(detail.Id, info, data),
                 ToolTipText = $"{info.FileName} ({FeedbackAttachments.SizeText(info.Size)}) · {label}",
             });
-            data = null;
         }
     }
 
