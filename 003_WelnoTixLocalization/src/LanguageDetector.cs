@@ -16,7 +16,7 @@ public static class LanguageDetector
     /// Lowercase words, as Tokens yields them. A word in several lists, such as «de» for Dutch and
     /// Turkish, votes for each, and repeats within one list collapse into the set.
     /// </summary>
-    private static readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<string>> Words = Build( new Dictionary<string, string>
+    private static readonly Dictionary<string, HashSet<string>> Words = Build( new Dictionary<string, string>
     {
         [ "de" ] = "der die das und ist nicht ich sie es ein eine zu mit für auf den dem des von im ihr wir bitte danke mich auch wie sind haben wird werden dass oder aber noch nur bei nach über kann können gerne hallo freundliche grüße mir uns einen einem eines sehr dann wenn schon hier wurde",
         [ "en" ] = "the and is are of to in that it for you with this be on not have as at we your will please thank thanks from or by can would hello regards best was were been has had our but all they their there which what about",
@@ -37,7 +37,7 @@ public static class LanguageDetector
     /// <summary>The languages that can be detected.</summary>
     public static IReadOnlyCollection<string> Languages { get; } = [ ..Words.Keys, "zh" ];
 
-    private static System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<string>> Build( Dictionary<string, string> source )
+    private static Dictionary<string, HashSet<string>> Build( Dictionary<string, string> source )
         => source.ToDictionary( p => p.Key, p => p.Value.Split( ' ', StringSplitOptions.RemoveEmptyEntries ).ToHashSet( StringComparer.Ordinal ) );
 
     /// <summary>
