@@ -61,7 +61,7 @@ internal sealed class UiLanguageHandler : DelegatingHandler
         if (request.Headers.AcceptLanguage.Count == 0 && !string.IsNullOrEmpty(culture.Name))
         {
             request.Headers.AcceptLanguage.Add(
-                new System.Net.Http.Headers.StringWithQualityHeaderValue(culture.Name));
+                new StringWithQualityHeaderValue(culture.Name));
         }
         return base.SendAsync(request, cancellationToken);
     }
