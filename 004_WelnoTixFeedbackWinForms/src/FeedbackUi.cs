@@ -267,14 +267,14 @@ namespace WelnoTix.Feedback.WinForms
         {
             if (form == null) return string.Empty;
             var names = new List<string> { form.GetType().Name };
-            if (form is IFeedbackContext named && named.FeedbackContext is { Length: > 0 } cn)
-                names.Add(cn);
+            if (form is IFeedbackContext named && named.FeedbackContext is { Length: > 0 } contextName)
+                names.Add(contextName);
             var active = form.ActiveMdiChild;
             if (active != null)
             {
                 names.Add("aktives Fenster: " + active.GetType().Name);
-                if (active is IFeedbackContext named2 && named2.FeedbackContext is { Length: > 0 } cn2)
-                    names.Add(cn2);
+                if (active is IFeedbackContext activeNamed && activeNamed.FeedbackContext is { Length: > 0 } activeContextName)
+                    names.Add(activeContextName);
             }
             // Skips the form itself, its active MDI child (both already named above), hidden forms
             // and this library's own dialogs, so that only the caller's other visible windows are
