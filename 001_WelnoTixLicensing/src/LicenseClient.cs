@@ -265,7 +265,6 @@ public sealed class LicenseClient
     /// <summary>Fertiger Text für die Lizenzanfrage per E-Mail.</summary>
     public string RequestText(LicenseData data, string version)
     {
-        string nl = Environment.NewLine;
         // CRLF in the address becomes ", " first, then a lone LF becomes a space. The reverse
         // order would leave stray carriage returns. Without a partner code the last line is empty.
         string[] lines =
@@ -281,7 +280,7 @@ public sealed class LicenseClient
             "Lizenzform: " + (data.Plan.Length > 0 ? data.Plan : "Standard"),
             string.IsNullOrWhiteSpace(Options.PartnerCode) ? string.Empty : "Partner: " + Options.PartnerCode.Trim()
         ];
-        return string.Join(nl, lines);
+        return string.Join(Environment.NewLine, lines);
     }
 
     /// <summary>Fragt die Lizenzformen des Produkts ab.</summary>

@@ -255,8 +255,7 @@ public sealed class WelnoTixServices
 		if (Options.IsDemo) return false;
 		var kind = ReferenceEquals(texts, FeedbackTexts.Support) ? L.T("Supportanfrage") : L.T("Vorschlag");
 		var subject = $"{kind} {Options.AppName} – {(fallback.Name.Length > 0 ? fallback.Name : fallback.Email.Length > 0 ? fallback.Email : "anonym")}";
-		var nl = Environment.NewLine;
-		var text = string.Join(nl,
+		var text = string.Join(Environment.NewLine,
 			"Name: " + fallback.Name,
 			"E-Mail: " + fallback.Email,
 			L.T("Version: ") + Options.AppVersion,
