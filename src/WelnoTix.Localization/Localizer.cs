@@ -76,9 +76,9 @@ public static class Localizer
     /// </summary>
     private static readonly ConcurrentDictionary<string, bool> MissingTexts = new( StringComparer.Ordinal );
     /// <summary>
-    /// Stays 0 until the first lookup, then 1, so the load event is hooked only once.
+    /// Stays false until the first lookup, then true, so the load event is hooked only once.
     /// </summary>
-    private static int _initialized;
+    private static bool _initialized;
     private static readonly object InitLock = new();
 
     /// <summary>The code of the chosen language, one of <see cref="Languages"/> — German if none was chosen.</summary>
@@ -312,8 +312,8 @@ public static class Localizer
         // assembly loaded in between is not missed. Seeing it twice is absorbed by LoadedAssemblies.
         lock ( InitLock )
         {
-            if ( _initialized == 1 ) return;
-            _initialized = 1;
+            if ( _initialized ) return;
+            _initialized = true;
 
             AppDomain.CurrentDomain.AssemblyLoad += ( _, e ) => RegisterIfOurs( e.LoadedAssembly );
             foreach ( var assembly in AppDomain.CurrentDomain.GetAssemblies() )
